@@ -32,12 +32,12 @@ public static class Leaderboard
     {
         await Account.Ready;
 
-        // start is 1-based (start 1 → offset 0), and end is passed as the entry count.
+        // start and end are 1-based and inclusive (start 1 → offset 0), so end - start + 1 entries.
         var scoresResponse = await LeaderboardsService.Instance.GetScoresAsync(LEADERBOARD_ID,
             new GetScoresOptions()
             {
                 Offset = start-1,
-                Limit = end,
+                Limit = end - start + 1,
                 IncludeMetadata = true
             });
         

@@ -1,0 +1,87 @@
+// The audio parts of the scenes: the music bootstraps, director and audio manager in the main menu;
+// the dialogue triggers and the dialogue panel in the level.
+using System;
+using System.Collections.Generic;
+using Jam;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Audio;
+
+public static partial class Scenes
+{
+    /// <summary>MainMenu: the audio manager and its mixer, the music player bootstrap with its
+    /// prefab, the director with the six tracks and the director bootstrap.</summary>
+    public static void MenuAudio()
+    {
+        var mixer = Manager();
+        var prefab = Host.Prefab("MusicPlayer");
+        Host.Set(prefab.AddComponent<MusicPlayer>(), "_musicGroup", mixer.FindMatchingGroups("Music")[0]);
+        Host.Set(Make("MusicBootstrap").AddComponent<MusicBootstrap>(), "_prefab", prefab.GetComponent<MusicPlayer>());
+
+        // The director's tracks are fields set in the editor, so it stands in the scene (awaking
+        // before its bootstrap, which then only removes itself) unless one persists already.
+        if (MusicDirector.Instance == null)
+        {
+            var director = Make("MusicDirector").AddComponent<MusicDirector>();
+            foreach (MusicState state in Enum.GetValues(typeof(MusicState)))
+            {
+                var track = ScriptableObject.CreateInstance<MusicTrack>();
+                track.name = state.ToString();
+                track.track = Clip(track.name, 120f);
+                Host.Set(director, char.ToLower(track.name[0]) + track.name.Substring(1), track);
+            }
+        }
+        Make("MusicDirectorBootstrap").AddComponent<MusicDirectorBootstrap>();
+    }
+
+    /// <summary>Level: an audio manager for a level loaded first (one that persists already
+    /// stays), the dialogue panel with three slots, triggers on the dog's way (it walks 2 m/s up
+    /// +z from the origin): at z = 2 one whose clip has a line, at z = 3.5 one whose clip has none.</summary>
+    public static void LevelAudio()
+    {
+        Manager();
+        var panel = Make("DialoguePanel");
+        for (int i = 0; i < 3; i++)
+        {
+            var slot = Make("DialogueChild" + i, panel.transform);
+            slot.AddComponent<RectTransform>().anchoredPosition = new Vector2(0f, 60f * i);
+            slot.AddComponent<CanvasGroup>();
+            Make("Text", slot.transform).AddComponent<TextMeshProUGUI>();
+        }
+        var line = DialogueTrigger("DialogueTrigger", 2f);
+        DialogueTrigger("RustleTrigger", 3.5f);
+
+        var manager = Make("DialogueUIManager").AddComponent<DialogueUIManager>();
+        Host.Set(manager, "dialoguePanelParent", panel.transform);
+        Host.Set(manager, "dialogueMappings", new List<DialogueMapping>
+        {
+            new DialogueMapping { audioClip = line, localizationKey = "dialogue_biscuits" }
+        });
+    }
+
+    /// <summary>The audio manager with its mixer's Master, Music and SFX groups.</summary>
+    static AudioMixer Manager()
+    {
+        var mixer = new AudioMixer("Mixer", "Music", "SFX");
+        Host.Set(Make("AudioManager").AddComponent<AudioManager>(), "mixer", mixer);
+        return mixer;
+    }
+
+    /// <summary>A blank clip of that length.</summary>
+    public static AudioClip Clip(string name, float seconds) =>
+        AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
+
+    /// <summary>A trigger box across the path that plays a clip named after it; returns the clip.</summary>
+    static AudioClip DialogueTrigger(string name, float z)
+    {
+        var go = Make(name, null, new Vector3(0f, 1f, z));
+        var box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(6f, 2f, 1f);
+        var sfx = ScriptableObject.CreateInstance<SfxEvent>();
+        sfx.name = name;
+        sfx.clip = Clip(name, 2f);
+        Host.Set(go.AddComponent<AudioOnCollider>(), "sfx", sfx);
+        return sfx.clip;
+    }
+}

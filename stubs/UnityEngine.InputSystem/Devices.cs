@@ -1,0 +1,102 @@
+// Stand-in for the Input System's devices (UnityEngine.InputSystem): Keyboard, Mouse and Touchscreen
+// controls whose state the host sets each frame from the keys it holds.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UnityEngine.InputSystem
+{
+    public abstract class InputControl
+    {
+        public string name { get; internal set; }
+        public abstract object ReadValueAsObject();
+        public virtual bool IsPressed() => false;
+    }
+
+    public sealed class ButtonControl : InputControl
+    {
+        internal bool m_Now, m_Before;
+        public bool isPressed => m_Now;
+        public bool wasPressedThisFrame => m_Now && !m_Before;
+        public bool wasReleasedThisFrame => !m_Now && m_Before;
+        public float ReadValue() => m_Now ? 1f : 0f;
+        public override object ReadValueAsObject() => ReadValue();
+        public override bool IsPressed() => m_Now;
+    }
+
+    public sealed class Vector2Control : InputControl
+    {
+        internal Vector2 m_Value;
+        public Vector2 ReadValue() => m_Value;
+        public override object ReadValueAsObject() => m_Value;
+        public override bool IsPressed() => m_Value.sqrMagnitude > 0f;
+    }
+
+    public abstract class InputDevice
+    {
+        internal readonly Dictionary<string, InputControl> m_Controls = new Dictionary<string, InputControl>();
+
+        internal ButtonControl Button(string name)
+        {
+            if (!m_Controls.TryGetValue(name, out var control)) m_Controls[name] = control = new ButtonControl { name = name };
+            return (ButtonControl)control;
+        }
+    }
+
+    public sealed class Keyboard : InputDevice
+    {
+        public static Keyboard current { get; internal set; } = new Keyboard();
+    }
+
+    public sealed class Mouse : InputDevice
+    {
+        public static Mouse current { get; internal set; } = new Mouse();
+        public ButtonControl leftButton => Button("leftButton");
+        public ButtonControl rightButton => Button("rightButton");
+        public ButtonControl middleButton => Button("middleButton");
+        public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
+    }
+
+    public sealed class TouchControl
+    {
+        public ButtonControl press { get; } = new ButtonControl { name = "touch" };
+    }
+
+    /// Null unless the host adds one; its one touch is pressed while the host holds "touch".
+    public sealed class Touchscreen : InputDevice
+    {
+        public static Touchscreen current { get; internal set; }
+        public TouchControl[] touches { get; } = { new TouchControl() };
+    }
+
+    public static class InputSystem
+    {
+        /// A control by binding path: "<Keyboard>/w", "<Mouse>/leftButton", "<Mouse>/delta".
+        public static InputControl FindControl(string path)
+        {
+            var parts = path.Split('/');
+            string device = parts[0].Trim('<', '>'), control = parts[1];
+            if (device == "Mouse") return control == "delta" ? Mouse.current.delta : (InputControl)Mouse.current.Button(control);
+            return Keyboard.current.Button(control);
+        }
+    }
+
+    internal static class Devices
+    {
+        internal static void Update(ICollection<string> held, Vector2 mouseDelta)
+        {
+            foreach (var device in new InputDevice[] { Keyboard.current, Mouse.current })
+                foreach (var c in device.m_Controls.Values)
+                    if (c is ButtonControl b) { b.m_Before = b.m_Now; b.m_Now = held.Contains(b.name); }
+            Mouse.current.delta.m_Value = mouseDelta;
+            if (Touchscreen.current != null)
+                foreach (var t in Touchscreen.current.touches) { t.press.m_Before = t.press.m_Now; t.press.m_Now = held.Contains("touch"); }
+        }
+
+        internal static void Reset()
+        {
+            Keyboard.current = new Keyboard();
+            Mouse.current = new Mouse();
+            Touchscreen.current = null;
+        }
+    }
+}
