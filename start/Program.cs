@@ -81,7 +81,7 @@ public static class Program
     static void Call(GameObject go, string target, string argument)
     {
         var parts = target.Split('.');
-        var component = go.GetComponents<Component>().First(c => c.GetType().Name == parts[0]);
+        object component = parts[0] == "GameObject" ? go : go.GetComponents<Component>().First(c => c.GetType().Name == parts[0]);
         var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
             .First(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1));
         var args = argument == null ? null

@@ -1,5 +1,5 @@
-// The audio parts of the scenes: the music bootstraps, director and audio manager in the main menu;
-// the dialogue triggers and the dialogue panel in the level.
+// The audio parts of the scenes: the music bootstraps, director and audio manager that every scene
+// holds; the dialogue triggers and the dialogue panel in the level.
 using System;
 using System.Collections.Generic;
 using Jam;
@@ -9,9 +9,10 @@ using UnityEngine.Audio;
 
 public static partial class Scenes
 {
-    /// <summary>MainMenu: the audio manager and its mixer, the music player bootstrap with its
-    /// prefab, the director with the six tracks and the director bootstrap.</summary>
-    public static void MenuAudio()
+    /// <summary>Every scene: the audio manager and its mixer, the music player bootstrap with its
+    /// prefab, the director with the six tracks and the director bootstrap. Persistent ones from an
+    /// earlier scene stay, and these copies remove themselves.</summary>
+    public static void Audio()
     {
         var mixer = Manager();
         var prefab = Host.Prefab("MusicPlayer");
@@ -34,12 +35,10 @@ public static partial class Scenes
         Make("MusicDirectorBootstrap").AddComponent<MusicDirectorBootstrap>();
     }
 
-    /// <summary>Level: an audio manager for a level loaded first (one that persists already
-    /// stays), the dialogue panel with three slots, triggers on the dog's way (it walks 2 m/s up
-    /// +z from the origin): at z = 2 one whose clip has a line, at z = 3.5 one whose clip has none.</summary>
+    /// <summary>Level: the dialogue panel with three slots, triggers on the dog's way (it walks 2 m/s
+    /// up +z from the origin): at z = 2 one whose clip has a line, at z = 3.5 one whose clip has none.</summary>
     public static void LevelAudio()
     {
-        Manager();
         var panel = Make("DialoguePanel");
         for (int i = 0; i < 3; i++)
         {

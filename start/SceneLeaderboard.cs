@@ -3,7 +3,6 @@
 using Jam;
 using TMPro;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -17,11 +16,9 @@ public static partial class Scenes
         panel.SetActive(false);
     }
 
-    /// <summary>GameOver: the audio bootstraps (as each scene holds them: the success sound needs
-    /// the audio manager), the add-entry panel (its name field selected) beside the list.</summary>
+    /// <summary>GameOver: the add-entry panel (its name field selected) beside the list.</summary>
     public static void GameOverPanel()
     {
-        MenuAudio();
         var root = Make("GameOver");
         var list = LeaderboardList(root.transform);
         var go = Make("AddLeaderboardEntryPanel", root.transform);
@@ -31,9 +28,6 @@ public static partial class Scenes
         sfx.name = "LeaderboardEntrySuccess";
         sfx.clip = Clip(sfx.name, 1f);
         panel.score = Score;
-        panel.onSubmitSuccessful = new UnityEvent();
-        panel.onSubmitFailed = new UnityEvent();
-        panel.onCancelled = new UnityEvent();
         panel.onCancelled.AddListener(() => SceneManager.LoadScene("MainMenu"));
         Host.Set(panel, "displayName", input);
         Host.Set(panel, "errorMessage", Make("Error", go.transform).AddComponent<TextMeshProUGUI>());

@@ -5,7 +5,6 @@ using Jam;
 using Solvador;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
-using UnityEngine.Audio;
 
 public static partial class Scenes
 {
@@ -40,6 +39,7 @@ public static partial class Scenes
         var body = crate.AddComponent<Rigidbody>();
         body.mass = 5f;
         body.drag = 3f;
+        body.angularDrag = 3f;
         body.constraints = RigidbodyConstraints.FreezePositionY | RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
         crate.AddComponent<Bumpable>();
 
@@ -53,10 +53,6 @@ public static partial class Scenes
         manager.score = Score;
         Make("PauseManager").AddComponent<PauseManager>();
         Make("InputManager").AddComponent<InputManager>();
-        // The dog's sounds need an audio manager when the level is loaded first; the menu's
-        // persistent one removes this one otherwise.
-        if (AudioManager.Instance == null)
-            Host.Set(Make("AudioManager").AddComponent<AudioManager>(), "mixer", new AudioMixer("Mixer", "Music", "SFX"));
     }
 
     /// <summary>The dog (tagged Player) at the origin facing +z: a 0.8 m tall controller with its feet at

@@ -5,9 +5,9 @@ public static partial class Scenes
 {
     public static void Register()
     {
-        Host.RegisterScene("MainMenu", () => { MenuAudio(); MenuIntro(); MenuLeaderboard(); });
-        Host.RegisterScene("Level", () => { LevelWorld(); LevelPlayer(); LevelAudio(); LevelObjects(); });
-        Host.RegisterScene("GameOver", GameOverPanel);
+        Host.RegisterScene("MainMenu", () => { Audio(); MenuIntro(); MenuLeaderboard(); });
+        Host.RegisterScene("Level", () => { Audio(); LevelWorld(); LevelPlayer(); LevelAudio(); LevelObjects(); });
+        Host.RegisterScene("GameOver", () => { Audio(); GameOverPanel(); });
     }
 
     public static GameObject Make(string name, Transform parent = null, Vector3? position = null)

@@ -773,7 +773,7 @@ namespace Jam {
             Vector2 moveInput = GetMoveInput();
             bool moveKeyPressed = moveInput.sqrMagnitude > 0.0001f;
 
-            if (!Grounded && currentVelocity.y < -freeFallVelocity) {
+            if (!Grounded && currentVelocity.y < freeFallVelocity) {
                 newState = PlayerState.FreeFall;
             }
             else if (!Grounded)

@@ -54,9 +54,6 @@ namespace Unity.Services.Leaderboards
         static List<Stored> Ranked(List<Stored> board) =>
             board.OrderByDescending(e => e.Score).ThenBy(e => e.Updated).ToList();
 
-        static LeaderboardEntry Entry(Stored s, int rank, bool metadata) =>
-            new LeaderboardEntry { PlayerId = s.PlayerId, Rank = rank, Score = s.Score, Metadata = metadata ? s.Metadata : null };
-
         static Exception Check()
         {
             if (Offline) return new HttpRequestException("Cannot connect to the leaderboard service.");
@@ -64,9 +61,9 @@ namespace Unity.Services.Leaderboards
             return null;
         }
 
-        public Task<LeaderboardEntry> AddPlayerScoreAsync(string leaderboardId, double score, AddPlayerScoreOptions options = null)
+        public Task AddPlayerScoreAsync(string leaderboardId, double score, AddPlayerScoreOptions options = null)
         {
-            if (Check() is Exception e) return Task.FromException<LeaderboardEntry>(e);
+            if (Check() is Exception e) return Task.FromException(e);
             var all = Load();
             if (!all.TryGetValue(leaderboardId, out var board)) all[leaderboardId] = board = new List<Stored>();
             string id = AuthenticationService.Instance.PlayerId;
@@ -74,12 +71,12 @@ namespace Unity.Services.Leaderboards
             if (mine == null || score > mine.Score)
             {
                 board.Remove(mine);
-                board.Add(mine = new Stored { PlayerId = id, Score = score, Updated = DateTime.UtcNow,
+                board.Add(new Stored { PlayerId = id, Score = score, Updated = DateTime.UtcNow,
                     Metadata = options?.Metadata == null ? null : JsonConvert.SerializeObject(options.Metadata) });
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
                 File.WriteAllText(FilePath, JsonConvert.SerializeObject(all));
             }
-            return Task.FromResult(Entry(mine, Ranked(board).IndexOf(mine), true));
+            return Task.CompletedTask;
         }
 
         public Task<LeaderboardScoresPage> GetScoresAsync(string leaderboardId, GetScoresOptions options = null)
@@ -93,7 +90,8 @@ namespace Unity.Services.Leaderboards
                 Limit = limit,
                 Total = ranked.Count,
                 Results = ranked.Skip(offset).Take(limit)
-                    .Select((s, i) => Entry(s, offset + i, options?.IncludeMetadata == true)).ToList()
+                    .Select((s, i) => new LeaderboardEntry { PlayerId = s.PlayerId, Rank = offset + i, Score = s.Score,
+                        Metadata = options?.IncludeMetadata == true ? s.Metadata : null }).ToList()
             });
         }
     }

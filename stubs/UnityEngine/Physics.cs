@@ -198,15 +198,15 @@ namespace UnityEngine
             var inertia = new Vector3(s.y * s.y + s.z * s.z, s.x * s.x + s.z * s.z, s.x * s.x + s.y * s.y) / 12f;
             var torque = Vector3.Cross(position - transform.position, force) * k;
             angularVelocity += new Vector3(torque.x / inertia.x, torque.y / inertia.y, torque.z / inertia.z);
-        }
-
-        internal void Step(float dt)
-        {
             for (int i = 0; i < 3; i++)
             {
                 if (((int)constraints & (2 << i)) != 0) { var v = velocity; v[i] = 0f; velocity = v; }
                 if (((int)constraints & (16 << i)) != 0) { var w = angularVelocity; w[i] = 0f; angularVelocity = w; }
             }
+        }
+
+        internal void Step(float dt)
+        {
             velocity *= Mathf.Clamp01(1f - drag * dt);
             angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
             transform.position += velocity * dt;
