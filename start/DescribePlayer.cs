@@ -1,8 +1,9 @@
 // What `show` prints of the Player job's components: the dog's state and stamina, its animator and
-// effects, the seesaw's and crate's motion, the sprint effect and the score.
+// effects and foot IK, the seesaw's and crate's motion, the sprint effect and the score.
 using Jam;
 using Solvador;
 using UnityEngine;
+using UnityEngine.Animations.Rigging;
 
 public static partial class Describe
 {
@@ -16,6 +17,7 @@ public static partial class Describe
         FullScreenFX fx when fx.material != null => $"sprint effect {fx.material.GetFloat(fx.intensityProperty):F2}",
         GameManager_S gm => $"score {gm.score.points} points, time {gm.score.time:mm\\:ss\\.ff}",
         PauseManager pm => pm.Paused ? "paused" : "running",
+        TwoBoneIKConstraint ik => $"foot IK weight {ik.weight:F2}",
         _ => null,
     };
 }

@@ -49,6 +49,16 @@ public class MenuTests : EngineTest
     }
 
     [Fact]
+    public void ATouchAdvancesOnceWhenItBegins()
+    {
+        Host.AddTouchscreen();
+        Host.Frame();
+        Host.Hold("touch");
+        Host.Frames(2);
+        Assert.Equal(1, Slide);
+    }
+
+    [Fact]
     public void TheTimerAdvancesWithPerSlideOverrides()
     {
         // Slide 1 falls back to the 6 s default (its override is 0), slide 2 lasts 3 s.

@@ -15,9 +15,7 @@ namespace UnityEngine.InputSystem
     public sealed class ButtonControl : InputControl
     {
         internal bool m_Now, m_Before;
-        public bool isPressed => m_Now;
         public bool wasPressedThisFrame => m_Now && !m_Before;
-        public bool wasReleasedThisFrame => !m_Now && m_Before;
         public float ReadValue() => m_Now ? 1f : 0f;
         public override object ReadValueAsObject() => ReadValue();
         public override bool IsPressed() => m_Now;

@@ -51,7 +51,6 @@ namespace UnityEngine
         /// The selected input field that Type and Paste write into.
         public static TMPro.TMP_InputField Selected { get; set; }
         public static Vector2 MouseDelta { get; set; }
-        public static IReadOnlyCollection<string> HeldKeys => s_Held;
 
         static string s_PersistentDataPath;
         public static string PersistentDataPath
@@ -456,10 +455,6 @@ namespace UnityEngine
             s_Coroutines.Remove(co);
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in s_Coroutines.Where(c => c.m_Owner == owner).ToList()) StopCoroutine(co);
-        }
 
         static void RunCoroutines()
         {
