@@ -1,13 +1,24 @@
 using System.Linq;
 using Jam;
+using Unity.Services.Authentication;
+using Unity.Services.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-/// The player loop as the scripts rely on it: delayed destruction, persistent singletons across scene
-/// loads, and scene references.
+/// The start and the player loop as the scripts rely on them: the sign-in the start runs, delayed
+/// destruction, persistent singletons across scene loads, and scene references.
 public class CoreTests : EngineTest
 {
+    [Fact]
+    public void TheStartInitializesTheServicesAndSignsIn()
+    {
+        Assert.True(Services.Ready.IsCompletedSuccessfully);
+        Assert.True(Account.Ready.IsCompletedSuccessfully);
+        Assert.Equal(ServicesInitializationState.Initialized, UnityServices.State);
+        Assert.NotNull(AuthenticationService.Instance.PlayerId);
+    }
+
     [Theory]
     [InlineData(0.5f, 29, 31)]
     [InlineData(0f, 0, 1)]

@@ -96,8 +96,9 @@ public class PlayerTests : EngineTest
         Host.Frames(5);
         Hold(1, "space");
         Assert.Equal(1, Sounds("jump"));
-        Host.Frames(10);
+        Host.Frames(20);
         Assert.False(pc.Grounded);
+        Assert.Equal("InAir", State); // still rising: not yet falling fast
         float v = Host.Get<float>(pc, "_verticalVelocity");
         Hold(1, "space");
         Assert.True(Host.Get<float>(pc, "_verticalVelocity") > v + 2f);
@@ -107,7 +108,9 @@ public class PlayerTests : EngineTest
         Assert.True(Host.Get<float>(pc, "_verticalVelocity") < v);
         Assert.Equal(2, Host.Get<int>(pc, "_jumpCount"));
 
-        for (int i = 0; i < 300 && !pc.Grounded; i++) Host.Frame();
+        bool fell = false;
+        for (int i = 0; i < 300 && !pc.Grounded; i++) { Host.Frame(); fell |= State == "FreeFall"; }
+        Assert.True(fell);
         Host.Frames(5);
         Assert.Equal(0, Host.Get<int>(pc, "_jumpCount"));
         Assert.Equal(1, Sounds("landing"));
