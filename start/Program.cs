@@ -40,7 +40,7 @@ public static class Program
         string rest = line.Length > words[0].Length ? line.Substring(words[0].Length + 1) : "";
         switch (words[0])
         {
-            case "load": SceneManager.LoadScene(words[1]); break;
+            case "load": SceneManager.LoadScene(words[1]); Host.Frame(); break;
             case "frames": Host.Frames(int.Parse(words[1])); break;
             case "wait": Host.Wait(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
             case "hold":
@@ -48,6 +48,11 @@ public static class Program
                 Host.Hold(keys);
                 Host.Frames(int.Parse(words[2]));
                 Host.Release(keys);
+                break;
+            case "look":
+                Host.MouseDelta = new Vector2(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture));
+                Host.Frames(int.Parse(words[3]));
+                Host.MouseDelta = Vector2.zero;
                 break;
             case "click": Host.Click(); break;
             case "type": Host.Type(rest); break;

@@ -102,6 +102,7 @@ public static partial class Scenes
             var sfx = ScriptableObject.CreateInstance<SfxEvent>();
             sfx.name = sound.Replace("Sfx", "");
             sfx.clip = Clip(sfx.name, 0.5f);
+            if (sound == "dogPantingSfx") sfx.cooldown = sfx.clip.length;
             Host.Set(controller, sound, sfx);
         }
     }

@@ -47,6 +47,10 @@ public class PlayerTests : EngineTest
     [Fact]
     public void WKeyWalksAlongTheFacingAndADTurn()
     {
+        // A key counts from the first frame it is read: a fresh level turns the full 90 degrees.
+        Hold(30, "a");
+        Assert.Equal(270f, Yaw, 0);
+        Hold(30, "d");
         Hold(60, "w");
         Assert.InRange(dog.transform.position.z, 1.4f, 2f);
         Assert.Equal(0f, dog.transform.position.x, 2);
@@ -79,6 +83,11 @@ public class PlayerTests : EngineTest
         Host.Frames(60);
         Assert.Equal("Sprint", State);
         Host.ReleaseAll();
+
+        // Panting starts once inside its clip's length, not every frame.
+        Stamina = 5f;
+        Host.Frames(20);
+        Assert.Equal(1, Sounds("dogPanting"));
 
         // No refill in the air.
         Host.Frames(40);

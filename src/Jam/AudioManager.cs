@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -23,6 +24,7 @@ namespace Jam
 
         [SerializeField] private AudioMixer mixer;
         private AudioMixerGroup _sfxGroup;
+        private readonly Dictionary<SfxEvent, float> _lastPlayed = new Dictionary<SfxEvent, float>();
 
         public AudioMixer Mixer => mixer;
 
@@ -59,11 +61,14 @@ namespace Jam
         }
 
         /// <summary>
-        /// Makes a one-shot source that removes itself when its clip ends. Null without a clip.
+        /// Makes a one-shot source that removes itself when its clip ends. Null without a clip or
+        /// inside the event's cooldown.
         /// </summary>
         private AudioSource Spawn(SfxEvent sfx, Transform parent)
         {
             if (sfx == null || sfx.clip == null) return null;
+            if (_lastPlayed.TryGetValue(sfx, out var last) && Time.time - last < sfx.cooldown) return null;
+            _lastPlayed[sfx] = Time.time;
 
             var go = new GameObject("SFX " + sfx.clip.name);
             go.transform.SetParent(parent, false);

@@ -377,6 +377,7 @@ namespace Jam {
 
             // Checked every frame with no cooldown of its own. With maxStamina zero, the division
             // does not give a usable ratio.
+            // The panting event's cooldown spaces the plays.
             if (gameData.Stamina/ gameData.maxStamina <= staminaRatioDogPantingTrigger)
             {
                 AudioManager.Instance.PlayAt(dogPantingSfx, transform, Vector3.zero);

@@ -58,7 +58,7 @@ namespace TMPro
             if (transform.Find("Dropdown List") != null) return;
             var content = Child(Child(Child(transform, "Dropdown List"), "Viewport"), "Content");
             for (int i = 0; i < options.Count; i++)
-                Child(content, "Item " + i + ": " + options[i].text).gameObject.AddComponent<Toggle>().isOn = i == m_Value;
+                Child(content, "Item " + i + ": " + options[i].text).gameObject.AddComponent<Toggle>();
         }
 
         public void Hide()

@@ -88,9 +88,8 @@ namespace Unity.Services.Leaderboards
             {
                 Offset = offset,
                 Limit = limit,
-                Total = ranked.Count,
                 Results = ranked.Skip(offset).Take(limit)
-                    .Select((s, i) => new LeaderboardEntry { PlayerId = s.PlayerId, Rank = offset + i, Score = s.Score,
+                    .Select((s, i) => new LeaderboardEntry { Rank = offset + i, Score = s.Score,
                         Metadata = options?.IncludeMetadata == true ? s.Metadata : null }).ToList()
             });
         }
@@ -101,7 +100,6 @@ namespace Unity.Services.Leaderboards.Models
 {
     public class LeaderboardEntry
     {
-        public string PlayerId { get; set; }
         public int Rank { get; set; }
         public double Score { get; set; }
         /// <summary>The metadata as a JSON string; null unless the request asked for it.</summary>
@@ -112,7 +110,6 @@ namespace Unity.Services.Leaderboards.Models
     {
         public int Offset { get; set; }
         public int Limit { get; set; }
-        public int Total { get; set; }
         public List<LeaderboardEntry> Results { get; set; }
     }
 }

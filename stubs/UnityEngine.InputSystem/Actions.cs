@@ -11,10 +11,7 @@ namespace UnityEngine.InputSystem
 
     public class InputAction
     {
-        public struct CallbackContext
-        {
-            public InputAction action { get; internal set; }
-        }
+        public struct CallbackContext { }
 
         /// <summary>Adds the parts of a composite binding.</summary>
         public struct CompositeSyntax
@@ -32,7 +29,6 @@ namespace UnityEngine.InputSystem
         readonly List<Dictionary<string, string>> m_Composites = new List<Dictionary<string, string>>();
         object m_Value;
 
-        public string name { get; }
         public InputActionType type { get; }
         public bool enabled { get; private set; }
 
@@ -47,7 +43,6 @@ namespace UnityEngine.InputSystem
 
         public InputAction(string name = null, InputActionType type = InputActionType.Value, string binding = null)
         {
-            this.name = name;
             this.type = type;
             if (binding != null) AddBinding(binding);
         }
@@ -118,7 +113,7 @@ namespace UnityEngine.InputSystem
             if (handlers == null) return;
             foreach (Action<CallbackContext> h in handlers.GetInvocationList())
             {
-                try { h(new CallbackContext { action = this }); }
+                try { h(new CallbackContext()); }
                 catch (Exception e) { Debug.LogException(e); }
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for the Input System's devices (UnityEngine.InputSystem): Keyboard, Mouse and Touchscreen
-// controls whose state the host sets each frame from the keys it holds.
+// controls that read the keys the host holds this frame and held the frame before.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,8 +14,8 @@ namespace UnityEngine.InputSystem
 
     public sealed class ButtonControl : InputControl
     {
-        internal bool m_Now, m_Before;
-        public bool wasPressedThisFrame => m_Now && !m_Before;
+        bool m_Now => Devices.s_Now.Contains(name);
+        public bool wasPressedThisFrame => m_Now && !Devices.s_Before.Contains(name);
         public float ReadValue() => m_Now ? 1f : 0f;
         public override object ReadValueAsObject() => ReadValue();
         public override bool IsPressed() => m_Now;
@@ -24,7 +24,6 @@ namespace UnityEngine.InputSystem
     public sealed class Vector2Control : InputControl
     {
         internal Vector2 m_Value;
-        public Vector2 ReadValue() => m_Value;
         public override object ReadValueAsObject() => m_Value;
         public override bool IsPressed() => m_Value.sqrMagnitude > 0f;
     }
@@ -49,8 +48,6 @@ namespace UnityEngine.InputSystem
     {
         public static Mouse current { get; internal set; } = new Mouse();
         public ButtonControl leftButton => Button("leftButton");
-        public ButtonControl rightButton => Button("rightButton");
-        public ButtonControl middleButton => Button("middleButton");
         public Vector2Control delta { get; } = new Vector2Control { name = "delta" };
     }
 
@@ -80,18 +77,18 @@ namespace UnityEngine.InputSystem
 
     internal static class Devices
     {
+        internal static HashSet<string> s_Now = new HashSet<string>(), s_Before = new HashSet<string>();
+
         internal static void Update(ICollection<string> held, Vector2 mouseDelta)
         {
-            foreach (var device in new InputDevice[] { Keyboard.current, Mouse.current })
-                foreach (var c in device.m_Controls.Values)
-                    if (c is ButtonControl b) { b.m_Before = b.m_Now; b.m_Now = held.Contains(b.name); }
+            s_Before = s_Now;
+            s_Now = new HashSet<string>(held);
             Mouse.current.delta.m_Value = mouseDelta;
-            if (Touchscreen.current != null)
-                foreach (var t in Touchscreen.current.touches) { t.press.m_Before = t.press.m_Now; t.press.m_Now = held.Contains("touch"); }
         }
 
         internal static void Reset()
         {
+            s_Now = new HashSet<string>(); s_Before = new HashSet<string>();
             Keyboard.current = new Keyboard();
             Mouse.current = new Mouse();
             Touchscreen.current = null;

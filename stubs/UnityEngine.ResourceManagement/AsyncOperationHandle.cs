@@ -20,7 +20,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => !m_Task.IsCompleted ? AsyncOperationStatus.None
             : m_Task.Status == TaskStatus.RanToCompletion ? AsyncOperationStatus.Succeeded : AsyncOperationStatus.Failed;
         public TObject Result => Status == AsyncOperationStatus.Succeeded ? m_Task.Result : default;
-        public Task<TObject> Task => m_Task;
         public void Release() { }
 
         object IEnumerator.Current => null;

@@ -1,5 +1,5 @@
-// Stand-in for the engine's UI (UnityEngine.UI and CanvasGroup): graphics with a colour, Image with its
-// sprite, Selectable with interactable and its colours, Toggle.
+// Stand-in for the engine's UI (UnityEngine.UI and CanvasGroup): graphics, Image with its sprite,
+// Selectable with interactable and its colours, Toggle.
 using System;
 
 namespace UnityEngine
@@ -13,10 +13,7 @@ namespace UnityEngine
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Graphic : MonoBehaviour
-    {
-        public Color color { get; set; } = Color.white;
-    }
+    public class Graphic : MonoBehaviour { }
 
     public class Image : Graphic
     {
@@ -36,8 +33,5 @@ namespace UnityEngine.UI
         public ColorBlock colors { get; set; } = new ColorBlock { normalColor = Color.white };
     }
 
-    public class Toggle : Selectable
-    {
-        public bool isOn { get; set; }
-    }
+    public class Toggle : Selectable { }
 }
