@@ -14,7 +14,6 @@ public static partial class Describe
         DogController dog => DogLine(dog),
         Renderer r => "materials " + string.Join(", ", r.sharedMaterials.Select(m => m == null ? "none" : m.name)),
         BezierGroundSpawner s => $"spawned {s.prefabSets.Sum(p => p.container == null ? 0 : p.container.childCount)} objects",
-        DestroyAfterTime d => $"destroys itself after {d._delay} s",
         _ => null,
     };
 

@@ -70,6 +70,15 @@ public static partial class Scenes
     public static AudioClip Clip(string name, float seconds) =>
         AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false);
 
+    /// <summary>A sound event named after its blank clip of that length.</summary>
+    static SfxEvent Sfx(string name, float seconds)
+    {
+        var sfx = ScriptableObject.CreateInstance<SfxEvent>();
+        sfx.name = name;
+        sfx.clip = Clip(name, seconds);
+        return sfx;
+    }
+
     /// <summary>A trigger box across the path that plays a clip named after it; returns the clip.</summary>
     static AudioClip DialogueTrigger(string name, float z)
     {
@@ -77,9 +86,7 @@ public static partial class Scenes
         var box = go.AddComponent<BoxCollider>();
         box.isTrigger = true;
         box.size = new Vector3(6f, 2f, 1f);
-        var sfx = ScriptableObject.CreateInstance<SfxEvent>();
-        sfx.name = name;
-        sfx.clip = Clip(name, 2f);
+        var sfx = Sfx(name, 2f);
         Host.Set(go.AddComponent<AudioOnCollider>(), "sfx", sfx);
         return sfx.clip;
     }

@@ -1,6 +1,5 @@
 // The leaderboard's parts of the scenes: the main menu's leaderboard panel and the game-over panel
 // that submits the score, each with a LeaderboardScreen list.
-using Jam;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,9 +23,6 @@ public static partial class Scenes
         var go = Make("AddLeaderboardEntryPanel", root.transform);
         var panel = go.AddComponent<AddLeaderboardEntryPanel>();
         var input = Make("NameInput", go.transform).AddComponent<TMP_InputField>();
-        var sfx = ScriptableObject.CreateInstance<SfxEvent>();
-        sfx.name = "LeaderboardEntrySuccess";
-        sfx.clip = Clip(sfx.name, 1f);
         panel.score = Score;
         panel.onCancelled.AddListener(() => SceneManager.LoadScene("MainMenu"));
         Host.Set(panel, "displayName", input);
@@ -36,7 +32,7 @@ public static partial class Scenes
         {
             input, Make("Submit", go.transform).AddComponent<Selectable>(), Make("Cancel", go.transform).AddComponent<Selectable>()
         });
-        Host.Set(panel, "leaderboardEntrySuccessSfx", sfx);
+        Host.Set(panel, "leaderboardEntrySuccessSfx", Sfx("LeaderboardEntrySuccess", 1f));
         Host.Selected = input;
     }
 

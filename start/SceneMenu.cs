@@ -21,7 +21,7 @@ public static partial class Scenes
         }
         var intro = ScriptableObject.CreateInstance<MusicTrack>();
         intro.name = "IntroTrack";
-        intro.track = AudioClip.Create("Intro", 44100 * 60, 2, 44100, false);
+        intro.track = Clip("Intro", 60f);
         var show = slideshow.AddComponent<Slideshow>();
         Host.Set(show, "gateObjects", new[] { Make("MenuFadeIn"), Make("IntroPrompt") });
         Host.Set(show, "playOnStart", true);

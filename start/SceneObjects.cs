@@ -49,14 +49,6 @@ public static partial class Scenes
         });
     }
 
-    static SfxEvent Sfx(string name, float seconds)
-    {
-        var sfx = ScriptableObject.CreateInstance<SfxEvent>();
-        sfx.name = name;
-        sfx.clip = Clip(name, seconds);
-        return sfx;
-    }
-
     static void Biscuit(GameObject parent, string name, float z, int value, SfxEvent sfx, GameObject particle, PickupEffect_SO effect = null)
     {
         var go = Make(name, parent.transform, new Vector3(0f, 0.5f, z));

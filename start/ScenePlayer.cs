@@ -99,9 +99,7 @@ public static partial class Scenes
         foreach (var sound in new[] { "barkSfx", "landingSfx", "jumpSfx", "footstepsOnGrassSfx", "footstepsOnConcreteSfx",
                      "dogPantingSfx", "treeCollisionSfx", "staminaFullyRegenSfx" })
         {
-            var sfx = ScriptableObject.CreateInstance<SfxEvent>();
-            sfx.name = sound.Replace("Sfx", "");
-            sfx.clip = Clip(sfx.name, 0.5f);
+            var sfx = Sfx(sound.Replace("Sfx", ""), 0.5f);
             if (sound == "dogPantingSfx") sfx.cooldown = sfx.clip.length;
             Host.Set(controller, sound, sfx);
         }

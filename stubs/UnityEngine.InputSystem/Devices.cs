@@ -30,13 +30,7 @@ namespace UnityEngine.InputSystem
 
     public abstract class InputDevice
     {
-        internal readonly Dictionary<string, InputControl> m_Controls = new Dictionary<string, InputControl>();
-
-        internal ButtonControl Button(string name)
-        {
-            if (!m_Controls.TryGetValue(name, out var control)) m_Controls[name] = control = new ButtonControl { name = name };
-            return (ButtonControl)control;
-        }
+        internal ButtonControl Button(string name) => new ButtonControl { name = name };
     }
 
     public sealed class Keyboard : InputDevice

@@ -13,8 +13,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         readonly Task<TObject> m_Task;
 
         internal AsyncOperationHandle(Task<TObject> task) { m_Task = task; }
-        internal static AsyncOperationHandle<TObject> Done(TObject result) => new AsyncOperationHandle<TObject>(System.Threading.Tasks.Task.FromResult(result));
-        internal static AsyncOperationHandle<TObject> Fail(string message) => new AsyncOperationHandle<TObject>(System.Threading.Tasks.Task.FromException<TObject>(new Exception(message)));
+        internal static AsyncOperationHandle<TObject> Done(TObject result) => new AsyncOperationHandle<TObject>(Task.FromResult(result));
+        internal static AsyncOperationHandle<TObject> Fail(string message) => new AsyncOperationHandle<TObject>(Task.FromException<TObject>(new Exception(message)));
 
         public bool IsDone => m_Task.IsCompleted;
         public AsyncOperationStatus Status => !m_Task.IsCompleted ? AsyncOperationStatus.None

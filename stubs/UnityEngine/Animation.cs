@@ -53,10 +53,10 @@ namespace UnityEngine
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void ResetTrigger(int id) => m_Triggers.Remove(id);
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
+        public void Play(string stateName, int layer = -1)
         {
             m_State = stateName;
-            m_Time = normalizedTime;
+            m_Time = 0f;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>

@@ -45,7 +45,7 @@ namespace UnityEngine
         static string s_PendingScene;
 
         /// Stand-in subsystems hook in here (from a ModuleInitializer), in frame order.
-        public static event Action InputPhase, PhysicsPhase, AfterUpdatePhase, ResetPhase;
+        internal static event Action InputPhase, PhysicsPhase, AfterUpdatePhase, ResetPhase;
 
         public static string ActiveScene { get; private set; } = "";
         /// The selected input field that Type and Paste write into.
@@ -60,7 +60,7 @@ namespace UnityEngine
             set { s_PersistentDataPath = value; PlayerPrefs.Unload(); }
         }
 
-        public static string DataFile(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
+        internal static string DataFile(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
 
         // ---- start, reset, frames ----
 
@@ -211,31 +211,19 @@ namespace UnityEngine
         }
 
         /// A prefab: an object outside every scene, never updated, for Instantiate to copy.
-        public static GameObject Prefab(string name)
-        {
-            var go = new GameObject(name) { m_IsAsset = true };
-            return go;
-        }
+        public static GameObject Prefab(string name) => new GameObject(name) { m_IsAsset = true };
 
         // ---- editor-side field access ----
 
-        /// Sets a field (any access, inherited, or a dotted path into a [Serializable] object).
-        public static T Set<T>(T target, string path, object value)
+        /// Sets a field (any access, inherited); a name sets an enum field.
+        public static T Set<T>(T target, string name, object value)
         {
-            object owner = target;
-            var parts = path.Split('.');
-            for (int i = 0; i < parts.Length - 1; i++) owner = Field(owner.GetType(), parts[i]).GetValue(owner);
-            var field = Field(owner.GetType(), parts[^1]);
-            field.SetValue(owner, Convert(value, field.FieldType));
+            var field = Field(target.GetType(), name);
+            field.SetValue(target, value is string s && field.FieldType.IsEnum ? Enum.Parse(field.FieldType, s) : value);
             return target;
         }
 
-        public static T Get<T>(object target, string path)
-        {
-            object owner = target;
-            foreach (var part in path.Split('.')) owner = Field(owner.GetType(), part).GetValue(owner);
-            return (T)owner;
-        }
+        public static T Get<T>(object target, string name) => (T)Field(target.GetType(), name).GetValue(target);
 
         static FieldInfo Field(Type type, string name)
         {
@@ -247,33 +235,9 @@ namespace UnityEngine
             throw new MissingFieldException(type.Name, name);
         }
 
-        static object Convert(object value, Type type)
-        {
-            if (value == null || type.IsInstanceOfType(value)) return value;
-            if (value is IEnumerable items && !(value is string))
-            {
-                if (type.IsArray)
-                {
-                    var list = items.Cast<object>().ToList();
-                    var array = Array.CreateInstance(type.GetElementType(), list.Count);
-                    for (int i = 0; i < list.Count; i++) array.SetValue(list[i], i);
-                    return array;
-                }
-                if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-                {
-                    var list = (IList)Activator.CreateInstance(type);
-                    foreach (var item in items) list.Add(item);
-                    return list;
-                }
-            }
-            if (type.IsEnum) return value is string s ? Enum.Parse(type, s) : Enum.ToObject(type, value);
-            if (type == typeof(LayerMask)) return (LayerMask)System.Convert.ToInt32(value);
-            return System.Convert.ChangeType(value, type);
-        }
-
         /// Delivers one of the engine's messages (OnTriggerEnter, OnControllerColliderHit ...) to
         /// every enabled script on the object.
-        public static void Send(GameObject go, string method, object arg)
+        internal static void Send(GameObject go, string method, object arg)
         {
             foreach (var c in go.m_Components.ToList())
                 if (c is MonoBehaviour mb && mb.m_Awoken && mb.enabled && !mb.m_Destroyed) Message(mb, method, arg);
@@ -370,8 +334,7 @@ namespace UnityEngine
 
         internal static void KeepOnLoad(Object target)
         {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.m_Scene = "DontDestroyOnLoad";
+            if (target is GameObject go) go.transform.root.gameObject.m_Scene = "DontDestroyOnLoad";
         }
 
         internal static void QueueDestroy(Object obj, float delay)
@@ -383,31 +346,19 @@ namespace UnityEngine
 
         internal static void DestroyNow(Object obj)
         {
-            if (obj is null || obj.m_Destroyed) return;
-            if (obj is GameObject go)
+            if (!(obj is GameObject go) || go.m_Destroyed) return;
+            var tree = Subtree(go).ToList();
+            var comps = tree.SelectMany(g => g.m_Components).ToList();
+            foreach (var c in comps) if (c.m_OnEnabled) { c.m_OnEnabled = false; Message(c, "OnDisable"); }
+            foreach (var c in comps) if (c.m_Awoken) Message(c, "OnDestroy");
+            foreach (var g in tree)
             {
-                var tree = Subtree(go).ToList();
-                var comps = tree.SelectMany(g => g.m_Components).ToList();
-                foreach (var c in comps) if (c.m_OnEnabled) { c.m_OnEnabled = false; Message(c, "OnDisable"); }
-                foreach (var c in comps) if (c.m_Awoken) Message(c, "OnDestroy");
-                foreach (var g in tree)
-                {
-                    g.m_Destroyed = true;
-                    foreach (var c in g.m_Components) c.m_Destroyed = true;
-                    foreach (var co in s_Coroutines.Where(co => co.m_Owner.gameObject == g).ToList()) StopCoroutine(co);
-                    s_Objects.Remove(g);
-                }
-                go.transform.m_Parent?.m_Children.Remove(go.transform);
+                g.m_Destroyed = true;
+                foreach (var c in g.m_Components) c.m_Destroyed = true;
+                foreach (var co in s_Coroutines.Where(co => co.m_Owner.gameObject == g).ToList()) StopCoroutine(co);
+                s_Objects.Remove(g);
             }
-            else if (obj is Component c && !(obj is Transform))
-            {
-                if (c.m_OnEnabled) { c.m_OnEnabled = false; Message(c, "OnDisable"); }
-                if (c.m_Awoken) Message(c, "OnDestroy");
-                c.m_Destroyed = true;
-                c.gameObject.m_Components.Remove(c);
-                foreach (var co in s_Coroutines.Where(co => co.m_Owner == c).ToList()) StopCoroutine(co);
-            }
-            else obj.m_Destroyed = true;
+            go.transform.m_Parent?.m_Children.Remove(go.transform);
         }
 
         // ---- messages ----
@@ -495,9 +446,6 @@ namespace UnityEngine
                     case WaitUntil u:
                         co.m_Wait = u.m_Predicate;
                         return;
-                    case Coroutine other:
-                        co.m_Wait = () => other.m_Done;
-                        return;
                     case IEnumerator nested:
                         co.m_Stack.Push(nested);
                         continue;
@@ -512,13 +460,6 @@ namespace UnityEngine
 
         internal static T Clone<T>(T original, Transform parent) where T : Object
         {
-            if (original is ScriptableObject so)
-            {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType());
-                CopyFields(so, copy, new Dictionary<object, object>());
-                copy.name = so.name + "(Clone)";
-                return (T)(Object)copy;
-            }
             var source = original as GameObject ?? ((Component)(Object)original).gameObject;
             var map = new Dictionary<object, object>();
             GameObject clone = null;
@@ -639,7 +580,6 @@ namespace UnityEngine
             readonly ConcurrentQueue<(SendOrPostCallback callback, object state)> m_Queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
 
             public override void Post(SendOrPostCallback d, object state) => m_Queue.Enqueue((d, state));
-            public override void Send(SendOrPostCallback d, object state) => d(state);
             public override SynchronizationContext CreateCopy() => this;
 
             public void RunPending()

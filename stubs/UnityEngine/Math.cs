@@ -188,7 +188,6 @@ namespace UnityEngine
             }
             return q.Normalized();
         }
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
         public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {

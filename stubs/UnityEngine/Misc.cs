@@ -43,7 +43,7 @@ namespace UnityEngine
         internal static void Unload() => s_Values = null;
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) ? Convert.ToSingle(v) : defaultValue;
+        public static float GetFloat(string key) => Values.TryGetValue(key, out var v) ? Convert.ToSingle(v) : 0f;
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v.ToString() : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value;
