@@ -18,10 +18,9 @@ public static class Account
 
     public static async Task<bool> SignIn()
     {
-        await Services.Ready;
-
         try
         {
+            await Services.Ready;
             await AuthenticationService.Instance.SignInAnonymouslyAsync();
             
             Debug.Log("[UGS] Successfully signed in!");

@@ -142,6 +142,9 @@ public class AutoShaderApply : MonoBehaviour
         
         // Restore the original materials
         renderer.sharedMaterials = originalMaterials[renderer];
+        // The copies made for the swap are no longer used
+        if (modifiedMaterials.TryGetValue(renderer, out Material[] swapped))
+            foreach (Material material in swapped) Destroy(material);
         
         // Remove from dictionaries
         originalMaterials.Remove(renderer);

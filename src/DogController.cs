@@ -163,7 +163,7 @@ public class DogController : NPCController
             }
 
             var _foundPoint = false;
-            while (!_foundPoint)
+            while (!_foundPoint && potentialWaypoints.Count > 0)
             {
                 // Tries the candidate farthest from the nearest threat first. Unreachable
                 // candidates are dropped and the next one is tried.

@@ -35,7 +35,7 @@ public class LeaderboardScreen : MonoBehaviour
         await LoadEntries();
     }
 
-    public void ReloadTasks()
+    public async void ReloadTasks()
     {
         // Delete GO's for old leaderboards (to save RAM)
         foreach (var entry in entries)
@@ -47,7 +47,7 @@ public class LeaderboardScreen : MonoBehaviour
         entries.Clear();
 
         // Load all entries with new latest score placements.
-        LoadEntries();
+        await LoadEntries();
     }
 
     public async Task LoadEntries(int amount = 50)

@@ -110,7 +110,8 @@ public static class ProfanityFilter
 
         // Same steps as the loop in CensorTextInternal, so both methods agree on which inputs
         // match.
-        string normalized = Normalize(input);
+        var breaks = new HashSet<int>();
+        string normalized = Normalize(input, breaks);
 
         // Exact-match blacklist — only fires on short isolated inputs
         if (ExactMatchBlacklist.Contains(normalized))
@@ -137,7 +138,7 @@ public static class ProfanityFilter
             int index = 0;
             while ((index = normalized.IndexOf(word, index)) >= 0)
             {
-                if (IsWordBoundary(normalized, index, word.Length) && !IsProtected(index, word.Length, protectedRanges))
+                if (IsWordBoundary(normalized, breaks, index, word.Length) && !IsProtected(index, word.Length, protectedRanges))
                     return true;
                 index++;
             }
@@ -172,6 +173,8 @@ public static class ProfanityFilter
         // that decomposes into several letters maps each to the same index. Marks and separators
         // get no entry, so "a.b" maps to [0], [2].
         var indexMap = new List<List<int>>(); // normIndex → list of original indices it maps from
+        // Normalized positions that a removed separator stood before.
+        var breaks = new HashSet<int>();
 
         for (int i = 0; i < input.Length; i++)
         {
@@ -190,7 +193,10 @@ public static class ProfanityFilter
 
                 char lower = char.ToLowerInvariant(d);
                 if (Separators.Contains(lower))
+                {
+                    breaks.Add(normalizedChars.Count);
                     continue;
+                }
                 // Leet mapping runs after lowercasing, so "H3llo" becomes "hello".
                 if (LeetMap.TryGetValue(lower, out char leet))
                     lower = leet;
@@ -235,8 +241,8 @@ public static class ProfanityFilter
             int searchIndex = 0;
             while ((searchIndex = normalized.IndexOf(word, searchIndex)) >= 0)
             {
-                // Token-only words also need non-letter neighbours in the normalized text.
-                if (IsWordBoundary(normalized, searchIndex, word.Length) && !IsProtected(searchIndex, word.Length, protectedRanges))
+                // Token-only words also need a separator, a non-letter or an end on each side.
+                if (IsWordBoundary(normalized, breaks, searchIndex, word.Length) && !IsProtected(searchIndex, word.Length, protectedRanges))
                     CensorRange(result, indexMap, searchIndex, word.Length);
                 searchIndex++;
             }
@@ -246,12 +252,13 @@ public static class ProfanityFilter
     }
 
     // A match is only valid if it sits on a word boundary — not fully inside another word
-    private static bool IsWordBoundary(string normalized, int start, int length)
+    private static bool IsWordBoundary(string normalized, HashSet<int> breaks, int start, int length)
     {
-        // Runs on the normalized text, where spaces and other separators are already removed. Only
-        // the string ends or leftover non-letters count as boundaries.
-        bool leftOk = start == 0 || !char.IsLetter(normalized[start - 1]);
-        bool rightOk = (start + length) >= normalized.Length || !char.IsLetter(normalized[start + length]);
+        // Runs on the normalized text, where spaces and other separators are already removed. The
+        // string ends, the places a separator stood (breaks) and leftover non-letters count as
+        // boundaries.
+        bool leftOk = start == 0 || breaks.Contains(start) || !char.IsLetter(normalized[start - 1]);
+        bool rightOk = (start + length) >= normalized.Length || breaks.Contains(start + length) || !char.IsLetter(normalized[start + length]);
         return leftOk && rightOk;
     }
 
@@ -294,9 +301,9 @@ public static class ProfanityFilter
 
     /// <summary>
     /// Normalizes a string by stripping accents, lowercasing, applying leet map,
-    /// and removing separators.
+    /// and removing separators, noting in breaks where each one stood.
     /// </summary>
-    private static string Normalize(string input)
+    private static string Normalize(string input, HashSet<int> breaks)
     {
         StringBuilder sb = new StringBuilder(input.Length);
 
@@ -311,7 +318,10 @@ public static class ProfanityFilter
             char lower = char.ToLowerInvariant(c);
 
             if (Separators.Contains(lower))
+            {
+                breaks.Add(sb.Length);
                 continue;
+            }
 
             if (LeetMap.TryGetValue(lower, out char leet))
                 lower = leet;

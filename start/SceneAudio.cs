@@ -10,8 +10,8 @@ using UnityEngine.Audio;
 public static partial class Scenes
 {
     /// <summary>Every scene: the audio manager and its mixer, the music player bootstrap with its
-    /// prefab, the director with the six tracks and the director bootstrap. Persistent ones from an
-    /// earlier scene stay, and these copies remove themselves.</summary>
+    /// prefab and the director bootstrap with its prefab, the director with the six tracks.
+    /// Persistent ones from an earlier scene stay, and these copies remove themselves.</summary>
     public static void Audio()
     {
         var mixer = Manager();
@@ -19,20 +19,15 @@ public static partial class Scenes
         Host.Set(prefab.AddComponent<MusicPlayer>(), "_musicGroup", mixer.FindMatchingGroups("Music")[0]);
         Host.Set(Make("MusicBootstrap").AddComponent<MusicBootstrap>(), "_prefab", prefab.GetComponent<MusicPlayer>());
 
-        // The director's tracks are fields set in the editor, so it stands in the scene (awaking
-        // before its bootstrap, which then only removes itself) unless one persists already.
-        if (MusicDirector.Instance == null)
+        var director = Host.Prefab("MusicDirector").AddComponent<MusicDirector>();
+        foreach (MusicState state in Enum.GetValues(typeof(MusicState)))
         {
-            var director = Make("MusicDirector").AddComponent<MusicDirector>();
-            foreach (MusicState state in Enum.GetValues(typeof(MusicState)))
-            {
-                var track = ScriptableObject.CreateInstance<MusicTrack>();
-                track.name = state.ToString();
-                track.track = Clip(track.name, 120f);
-                Host.Set(director, char.ToLower(track.name[0]) + track.name.Substring(1), track);
-            }
+            var track = ScriptableObject.CreateInstance<MusicTrack>();
+            track.name = state.ToString();
+            track.track = Clip(track.name, 120f);
+            Host.Set(director, char.ToLower(track.name[0]) + track.name.Substring(1), track);
         }
-        Make("MusicDirectorBootstrap").AddComponent<MusicDirectorBootstrap>();
+        Host.Set(Make("MusicDirectorBootstrap").AddComponent<MusicDirectorBootstrap>(), "_prefab", director);
     }
 
     /// <summary>Level: the dialogue panel with three slots, triggers on the dog's way (it walks 2 m/s

@@ -19,6 +19,8 @@ public class AudioTests : EngineTest
 
     static string Text(int i) => Slot(i).GetComponentInChildren<TextMeshProUGUI>().text;
 
+    static SfxEvent Line() => Host.Get<SfxEvent>(Object.FindObjectsOfType<AudioOnCollider>().Single(a => a.name == "DialogueTrigger"), "sfx");
+
     static void Load(params string[] scenes)
     {
         foreach (var scene in scenes) SceneManager.LoadScene(scene);
@@ -50,6 +52,7 @@ public class AudioTests : EngineTest
     [InlineData("Credits", MusicState.Credits)]
     [InlineData("LeaderboardMenu", MusicState.Leaderboard)]
     [InlineData("GameOver", MusicState.GameOverMenu)]
+    [InlineData("GameOverMenu", MusicState.GameOverMenu)]
     [InlineData("Park", MusicState.GamePlay)]
     public void SceneNamesPickTheMusicState(string scene, MusicState state)
     {
@@ -87,12 +90,33 @@ public class AudioTests : EngineTest
     }
 
     [Fact]
+    public void StopSilencesACrossfadeAndAPlayRightAfterAStopKeepsItsTrack()
+    {
+        Load("MainMenu", "Credits");
+        Host.Wait(1f);
+        Load("Park");
+        Host.Wait(0.4f);
+        MusicPlayer.Instance.Stop();
+        Host.Wait(0.5f);
+        Assert.DoesNotContain(Music, s => s.isPlaying);
+
+        MusicPlayer.Instance.Play(Scenes.Clip("Next", 60f));
+        Host.Wait(1f);
+        MusicPlayer.Instance.Stop(1f);
+        Host.Wait(0.1f);
+        MusicPlayer.Instance.Play(Scenes.Clip("Last", 60f), 0.2f);
+        Host.Wait(1.5f);
+        Assert.True(Playing("Last").volume > 0f);
+        Assert.Single(Music, s => s.isPlaying);
+    }
+
+    [Fact]
     public void LinesFillTheLowestFreeSlotQueueAndPackDown()
     {
         Load("MainMenu", "Level");
         LocalizationSettings.SelectedLocale = LocalizationSettings.AvailableLocales.Locales.Find(l => l.Identifier.Code == "it");
         Host.Frame();
-        var line = Host.Get<SfxEvent>(Object.FindObjectsOfType<AudioOnCollider>().Single(a => a.name == "DialogueTrigger"), "sfx");
+        var line = Line();
         var missing = ScriptableObject.CreateInstance<SfxEvent>();
         missing.clip = Scenes.Clip("Missing", 1f);
         Host.Get<List<DialogueMapping>>(DialogueUIManager.Instance, "dialogueMappings")
@@ -111,11 +135,25 @@ public class AudioTests : EngineTest
         Assert.Equal("[Missing: dialogue_missing]", Text(1));
         Assert.Equal("Sento profumo di biscotti qui avanti!", Text(2));
 
-        // The first line leaves after 3.3 s: the queued one takes its slot and the other two are
-        // drawn one place lower.
+        // The first line leaves after 3.3 s: the other two are drawn one place lower and the
+        // queued one takes its slot, drawn above them.
         Host.Wait(2f);
         Assert.Equal("[Missing: dialogue_missing]", Text(0));
         Assert.Equal(0f, Slot(1).GetComponent<RectTransform>().anchoredPosition.y, 3);
         Assert.Equal(60f, Slot(2).GetComponent<RectTransform>().anchoredPosition.y, 3);
+        Assert.Equal(120f, Slot(0).GetComponent<RectTransform>().anchoredPosition.y, 3);
+    }
+
+    [Fact]
+    public void TwoLinesLeavingTogetherBothFreeTheirSlots()
+    {
+        Load("MainMenu", "Level");
+        Host.Frame();
+        AudioManager.Instance.Play(Line());
+        Host.Frames(6);
+        AudioManager.Instance.Play(Line());
+        Host.Wait(4f);
+        Assert.Equal("", Text(0));
+        Assert.Equal("", Text(1));
     }
 }

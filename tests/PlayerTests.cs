@@ -253,6 +253,18 @@ public class PlayerTests : EngineTest
         Assert.Equal(0.1f, Named("FrontRightTarget").position.y, 2);
         Assert.Equal(0f, Named("BackLeftTarget").position.y, 2);
         Assert.Equal(0f, dog.transform.position.y, 3);
+        Assert.Equal(0.45f, Named("Pelvis").position.y, 3); // the back feet stay where animated
+    }
+
+    [Fact]
+    public void AFootOverALedgeStandsOnTheGroundFoundBesideIt()
+    {
+        var ledge = new GameObject("Ledge") { layer = LayerMask.NameToLayer("Ground") };
+        ledge.transform.position = new Vector3(0f, 0.5f, -0.4f);
+        ledge.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 1.2f);
+        Place(0f, 1f, 0f);
+        Host.Frames(30);
+        Assert.Equal(new Vector3(-0.12f, 1f, 0.3f), Named("FrontLeftTarget").position);
     }
 
     [Theory]

@@ -13,6 +13,7 @@ public class ProfanityFilterTests : EngineTest
     [InlineData("Scunthorpe", "Scunthorpe")]
     [InlineData("damn!", "****!")]                     // token-only word on a boundary
     [InlineData("goddamn", "goddamn")]                 // ... and inside a word
+    [InlineData("you damn fool", "you **** fool")]     // ... and between spaces
     [InlineData("a.s.s", "*****")]                     // exact match stars the whole input
     [InlineData("assess", "assess")]                   // ... and never a part
     [InlineData("", "")]

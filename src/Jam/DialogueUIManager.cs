@@ -159,8 +159,8 @@ namespace Jam
                     // Start hidden
                     slot.canvasGroup.alpha = 0f;
 
-                    // The resting position is recorded once here, and every later slide and shift
-                    // goes back to these stored values.
+                    // The resting position is recorded here; shifts hand these values round the
+                    // slots, and every later slide goes back to the slot's stored value.
                     dialogueSlots.Add(slot);
                 }
             }
@@ -245,13 +245,13 @@ namespace Jam
             // Wait for display duration
             yield return new WaitForSeconds(entry.displayDuration);
 
-            // Fade out and slide down
+            // Fade out and slide down. A slot with no current entry is leaving, and shifts pass
+            // it by so that its slide-out tween completes.
+            slot.currentEntry = null;
             AnimateSlotOut(slot, () =>
             {
-                // The slot is released only when the slide-out tween completes; if that tween is
-                // stopped early, the slot stays occupied.
+                // The slot is released only when the slide-out tween completes.
                 slot.isOccupied = false;
-                slot.currentEntry = null;
                 
                 // Clear text immediately to prevent old text from remaining visible
                 slot.textComponent.text = string.Empty;
@@ -357,18 +357,22 @@ namespace Jam
         {
             // Shift all occupied dialogues down to fill new space
             // Sort by original position to maintain order
-            var occupiedSlots = dialogueSlots.Where(s => s.isOccupied).OrderBy(s => s.originalAnchoredPosition.y).ToList();
+            var occupiedSlots = dialogueSlots.Where(s => s.isOccupied && s.currentEntry != null).OrderBy(s => s.originalAnchoredPosition.y).ToList();
+            var restingPositions = dialogueSlots.Select(s => s.originalAnchoredPosition).ToList();
 
             for (int i = 0; i < occupiedSlots.Count; i++)
             {
                 var slot = occupiedSlots[i];
-                // The slot's own resting position is left unchanged, so the packing moves where
-                // the line is drawn, not which slot object holds it.
+                // The packed slot takes the resting position it moves to (set below), and the
+                // other slots take the positions above, so a new line fills the lowest free one.
                 Vector2 targetPosition = GetSlotPositionByIndex(i);
                 
                 // Animate to new position
                 AnimateSlotMove(slot, targetPosition);
             }
+
+            dialogueSlots = occupiedSlots.Concat(dialogueSlots.Except(occupiedSlots)).ToList();
+            for (int i = 0; i < dialogueSlots.Count; i++) dialogueSlots[i].originalAnchoredPosition = restingPositions[i];
         }
 
         private void AnimateSlotMove(DialogueSlot slot, Vector2 targetPosition)

@@ -48,13 +48,15 @@ namespace Jam
             UpdateFoot(backRight);
 
             // control Hips height
-            float minByFeet = Mathf.Min(frontLeft.desiredPos.y, frontRight.desiredPos.y,
-                                        backLeft.desiredPos.y, backRight.desiredPos.y);
+            float minByFeet = Mathf.Min(frontLeft.desiredPos.y - frontLeft.tipBone.position.y,
+                                        frontRight.desiredPos.y - frontRight.tipBone.position.y,
+                                        backLeft.desiredPos.y - backLeft.tipBone.position.y,
+                                        backRight.desiredPos.y - backRight.tipBone.position.y);
             float basePel = pelvis.position.y;
-            // basePel + (minByFeet - basePel) reduces to minByFeet, so the target is the lowest
-            // desired foot height, but never more than maxPelvisDrop below the current hips. It
-            // can also rise when every foot is higher.
-            float targetPel = Mathf.Max(basePel + (minByFeet - basePel), basePel - maxPelvisDrop);
+            // minByFeet is the smallest move of a foot from its animated height, so the hips follow
+            // the foot that goes lowest, but never more than maxPelvisDrop below the current hips.
+            // They can also rise when every foot is lifted.
+            float targetPel = Mathf.Max(basePel + minByFeet, basePel - maxPelvisDrop);
             pelvis.position = new Vector3(pelvis.position.x,
                 Mathf.Lerp(basePel, targetPel, pelvisAdjustSpeed * Time.deltaTime),
                 pelvis.position.z);
@@ -143,9 +145,9 @@ namespace Jam
                 if (Physics.Raycast(origin + offset, Vector3.down, out RaycastHit hit, raycastUp, groundMask,
                     QueryTriggerInteraction.Ignore))
                 {
-                    // The first ring ray that hits wins; its x and z come from the ring point, up
-                    // to raycastUp / 2 from the foot, and footHeight is not added here.
-                    return hit.point;
+                    // The first ring ray that hits wins; the foot keeps its own x and z and stands
+                    // footHeight above the ground found there.
+                    return new Vector3(origin.x, hit.point.y + footHeight, origin.z);
                 }
             }
 

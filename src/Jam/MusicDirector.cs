@@ -61,11 +61,12 @@ namespace Jam
             // Match on substrings to be safe.
             var name = s.name.ToLowerInvariant();
             // The first match wins, so order matters: a name containing both "leader" and "menu"
-            // selects Leaderboard. A name matching none plays GamePlay.
+            // selects Leaderboard, and one with "over" and "menu" the game over theme. A name
+            // matching none plays GamePlay.
             if (name.Contains("credit")) SetState(MusicState.Credits);
             else if (name.Contains("leader")) SetState(MusicState.Leaderboard);
-            else if (name.Contains("menu")) SetState(MusicState.MainMenu);
             else if (name.Contains("over")) SetState(MusicState.GameOverMenu);
+            else if (name.Contains("menu")) SetState(MusicState.MainMenu);
             else SetState(MusicState.GamePlay);
         }
 

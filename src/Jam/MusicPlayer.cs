@@ -86,7 +86,7 @@ namespace Jam
         public void Stop(float fade = 0.3f)
         {
             if (_fadeCo != null) StopCoroutine(_fadeCo);
-            StartCoroutine(FadeOutStop(fade));
+            _fadeCo = StartCoroutine(FadeOutStop(fade));
         }
 
         private IEnumerator FadeTo(AudioClip next, float t)
@@ -132,11 +132,12 @@ namespace Jam
 
         private IEnumerator FadeOutStop(float t)
         {
-            var start = _active.volume;
+            // The idle source fades too, since a stopped crossfade leaves it playing.
+            var start = _active.volume; var idleStart = _idle.volume;
             float e = 0f;
-            // With t <= 0 the source stops immediately.
-            while (e < t) { _active.volume = Mathf.Lerp(start, 0f, e / t); e += Time.unscaledDeltaTime; yield return null; }
-            _active.volume = 0f; _active.Stop();
+            // With t <= 0 the sources stop immediately.
+            while (e < t) { _active.volume = Mathf.Lerp(start, 0f, e / t); _idle.volume = Mathf.Lerp(idleStart, 0f, e / t); e += Time.unscaledDeltaTime; yield return null; }
+            _active.volume = 0f; _active.Stop(); _idle.volume = 0f; _idle.Stop();
         }
         
         private AudioMixerGroup ResolveMusicGroup()

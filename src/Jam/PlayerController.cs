@@ -298,7 +298,7 @@ namespace Jam {
             }
 
             //apply gravity over time if under terminal velocity
-            if (_verticalVelocity < _terminalVelocity) {
+            if (_verticalVelocity > -_terminalVelocity) {
                 // Gravity is added even when grounded. The -2 resting value becomes slightly more
                 // negative each frame before Move.
                 _verticalVelocity += Gravity * Time.deltaTime;
